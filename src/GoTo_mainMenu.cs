@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+public class ButtonExit : MonoBehaviour
+{
+    public void Exit()
+    {
+        Application.Quit();
+    }
+}
