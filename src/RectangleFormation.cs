@@ -48,7 +48,7 @@ public class RectangleFormation : FormationConstraints.Formation
             {
                 case RedCoat.Soldier_Action.make_ready:
                 case RedCoat.Soldier_Action.present:
-                case RedCoat.Soldier_Action.fire:
+                case RedCoat.Soldier_Action.shoot:
                     return rank < 2 + (getSoldierInstance().getCompany().firstLineDoesKneel() ? 1 : 0);
                 case RedCoat.Soldier_Action.charge_bayonet:
                     return rank == 0;

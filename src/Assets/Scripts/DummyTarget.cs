@@ -18,4 +18,16 @@ public class DummyTarget : Soldier
     public override void notifySquadAboutRangedFire()
     {
     }
+
+    public override void notifyHit(GameObject o = null)
+    {
+    }
+
+    public override void dealDamage()
+    {
+    }
+
+    public override void notifyTargetDeath()
+    {
+    }
 }

@@ -10,6 +10,7 @@ using UnityEngine.Animations;
 public class RedCoat : Rifleman
 {
     public enum Soldier_Action { shoot, make_ready, present, reload, forward, halt, fix, bayonets, unfix_bayonets, charge, charge_bayonet, shoulder_arms, blocked }
+    public static class ReloadingState { public const int loaded = 3; }
 
     #region PublicVariables
     public int rank;
