@@ -20,6 +20,7 @@ public class AudioClipLoader : MonoBehaviour
     [SerializeField] private AudioClip[] commands_bayonets;
     [SerializeField] private AudioClip[] commands_unfix;
     [SerializeField] private AudioClip[] commands_reload;    
+    [SerializeField] private AudioClip[] commands_chargeBayonet;
 
     public AudioClip[] GetAudioClips(string name)
     {
@@ -76,6 +77,8 @@ public class AudioClipLoader : MonoBehaviour
             source = commands_unfix;
         } else if (name.Equals("reload")) {
             source = commands_reload;
+        } else if (name.Equals("charge_bayonet")) {
+            source = commands_chargeBayonet;
         }
 
         return source;

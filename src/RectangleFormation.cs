@@ -709,7 +709,7 @@ public class RectangleFormation : FormationConstraints.Formation
 
             for (int rank = 0; rank < soldiers.Count; rank++)
             {
-                var file = rank < depth - 1 ? width : 0;
+                var file = rank < depth ? width : 0;
                 while (file < soldiers[rank].Count)
                 {
                     var soldier = soldiers[rank][file];

@@ -395,7 +395,8 @@ namespace UnityEngine
             string line = kind + message;
             Host.log.Add(line);
             if (Host.log.Count > 2000) Host.log.RemoveRange(0, 1000);
-            if (Host.echoLog) Console.WriteLine(line);
+            if (Host.onLog != null) Host.onLog(line);
+            else Console.WriteLine(line);
         }
         public static void Log(object message) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);

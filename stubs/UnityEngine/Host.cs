@@ -11,7 +11,8 @@ namespace UnityEngine
     public static class Host
     {
         public static readonly List<string> log = new List<string>();
-        public static bool echoLog = true;
+        // where Debug.Log's lines go besides Host.log; the console when none is set
+        public static Action<string> onLog;
         public static bool quitRequested;
         public static string currentScene { get; internal set; }
 

@@ -71,12 +71,21 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        static readonly List<Type> adding = new List<Type>();
+
         public Component AddComponent(Type type)
         {
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+            adding.Add(type);
+            try
             {
-                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
+                foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                {
+                    // a requirement that is being added already (Company and CompanyCommands require each other) is met
+                    if (req.m_Type0 != null && GetComponent(req.m_Type0) == null && !adding.Exists(t => req.m_Type0.IsAssignableFrom(t)))
+                        AddComponent(req.m_Type0);
+                }
             }
+            finally { adding.Remove(type); }
             Component c = (Component)Activator.CreateInstance(type, true);
             c.attach(this);
             components.Add(c);

@@ -99,6 +99,7 @@ public class RedCoat : Rifleman
             new StateGraph.Transition(Soldier_Action.fix.ToString(),                idle,       fix_wait),
             new StateGraph.Transition(Soldier_Action.bayonets.ToString(),           fix_wait,   idle),
             new StateGraph.Transition(Soldier_Action.unfix_bayonets.ToString(),     idle,       idle),
+            new StateGraph.Transition(Soldier_Action.charge_bayonet.ToString(),     idle,       idle),
             new StateGraph.Transition(Soldier_Action.charge.ToString(),             idle,       charging),
             new StateGraph.Transition(Soldier_Action.charge.ToString(),             marching,   charging),
             new StateGraph.Transition(Soldier_Action.shoulder_arms.ToString(),      ready,      idle),
