@@ -114,7 +114,7 @@ public static class Program
     static void PrintHeard()
     {
         if (Host.heard.Count == 0) return;
-        var groups = Host.heard.GroupBy(h => h.clip.Split('_')[0] == "drum" ? "drum" : h.clip)
+        var groups = Host.heard.GroupBy(h => System.Text.RegularExpressions.Regex.Replace(h.clip, "_[0-9]+$", ""))
             .Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.Key);
         Console.WriteLine("heard: " + string.Join(", ", groups));
         Host.heard.Clear();
@@ -151,6 +151,7 @@ public static class Program
             Console.WriteLine((company == addressed ? "* " : "  ") + company.name + " (faction " + company.getFaction() + "): at (" + F(p.x) + ", " + F(p.z) +
                 ") heading " + F(company.transform.rotation.eulerAngles.y) + ", formation " + Host.Get(formation, "width") + "x" + Host.Get(formation, "depth") +
                 ", " + company.soldierCount + " soldiers (" + string.Join(", ", states) + "), loaded " + company.getNumberOfSoldiersWithLoadedGuns() +
+                ", bayonets fixed " + soldiers.Count(s => !s.died() && (bool)Host.Get(s, "bayonetFixed")) +
                 ", casualties " + ((int)Host.Get(company, "initialSoldierCount") - company.soldierCount) + ", morale " + F(company.morale) +
                 ", energy " + F(company.energy) + motion);
         }
@@ -168,7 +169,7 @@ public static class Program
                     " at " + Microphone.GetPosition(mic.selectedDevice) + ", playback " + go.GetComponent<AudioSource>().isPlaying + ", loudness " + mic.loudness.ToString("0.###", CultureInfo.InvariantCulture));
             var plot = go.GetComponent<PlotCurve>();
             if (plot != null) Console.WriteLine("plot: " + plot.canvas.transform.childCount + " markers, object at " + go.transform.position + ", canvas at " + plot.canvas.transform.position);
-            if (go.GetComponent<DestroyAfterTime>() != null) Console.WriteLine(go.name + " still exists");
+            if (go.GetComponent<DestroyAfterTime>() != null && Host.currentScene == "Tools") Console.WriteLine(go.name + " still exists");
             var key = go.GetComponent<PlayOnKey>();
             if (key != null) Console.WriteLine("PlayOnKey playing " + go.GetComponent<AudioSource>().isPlaying);
             var bar = go.GetComponent<UIBarUpdater>();

@@ -51,7 +51,7 @@ public class Musket_Shot : MonoBehaviour
     void FixedUpdate()
     {
         Vector3 v = gameObject.transform.position - oldPos;
-        RaycastHit[] hits = Physics.RaycastAll(oldPos, v.normalized, v.sqrMagnitude);
+        RaycastHit[] hits = Physics.RaycastAll(oldPos, v.normalized, v.magnitude);
         if (hits.Length != 0)
         {
             RaycastHit hit = findClosest(hits);
