@@ -107,8 +107,8 @@ public static class Scenes
         var companies = new Company[3];
         companies[0] = BuildCompany("Company 1", 0, new Vector3(0, 0, 0), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, false);
         companies[1] = BuildCompany("Company 2", 0, new Vector3(-45, 0, -5), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.depthOnly, 4f, false);
-        companies[2] = BuildCompany("Company 3", 0, new Vector3(45, 0, -5), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 10f, false);
-        BuildCompany("Enemy 1", 1, new Vector3(0, 0, 80), 180, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, true);
+        companies[2] = BuildCompany("Company 3", 0, new Vector3(45, 0, -5), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, false, 22);
+        BuildCompany("Enemy 1", 1, new Vector3(0, 0, 80), 180, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, true, 22, RectangleFormation.CommanderPos.front_right);
         BuildCompany("Enemy 2", 1, new Vector3(110, 0, 230), 200, soldierPrefab, RectangleFormation.WidthDepthRatioType.ratio, 2f, true);
 
         var input = new GameObject("GeneralInput");
@@ -127,7 +127,8 @@ public static class Scenes
     }
 
     static Company BuildCompany(string name, int faction, Vector3 position, float heading, GameObject soldierPrefab,
-        RectangleFormation.WidthDepthRatioType type, float widthDepth, bool ai)
+        RectangleFormation.WidthDepthRatioType type, float widthDepth, bool ai, int soldiers = 24,
+        RectangleFormation.CommanderPos commander = RectangleFormation.CommanderPos.front_left)
     {
         var go = new GameObject(name);
         go.transform.position = position;
@@ -135,8 +136,8 @@ public static class Scenes
         var song = Source(go, "MarchingSong", Clip("marching_song", 16f));
         var drum = Source(go, "Drum");
         var company = Add<Company>(go,
-            ("commanderPosition", RectangleFormation.CommanderPos.front_left), ("widthDepthRatioType", type), ("widthDepthRatio", widthDepth),
-            ("soldierPrefab", soldierPrefab), ("initialSoldierCount", 24), ("baseMorale", 100f), ("faction", faction),
+            ("commanderPosition", commander), ("widthDepthRatioType", type), ("widthDepthRatio", widthDepth),
+            ("soldierPrefab", soldierPrefab), ("initialSoldierCount", soldiers), ("baseMorale", 100f), ("faction", faction),
             ("marchingSongAudio", song));
         var charge = Source(go, "ChargeAmbience", Clip("charge_ambience", 20f), true);
         var retreat = Source(go, "RetreatAmbience", Clip("retreat_ambience", 20f), true);

@@ -13,10 +13,10 @@ public class FormationRuleTests
     public void WidthAndDepthFollowTheSetting()
     {
         Game.Start();
-        // widthOnly 8, depthOnly 4, widthOnly 10 (a short last rank), ratio 2; 24 soldiers each
+        // widthOnly 8, depthOnly 4, widthOnly 8 with 22 soldiers (a short last rank), ratio 2
         var expected = new Dictionary<string, int[]> {
             ["Company 1"] = new[] { 8, 8, 8 }, ["Company 2"] = new[] { 6, 6, 6, 6 },
-            ["Company 3"] = new[] { 10, 10, 4 }, ["Enemy 2"] = new[] { 6, 6, 6, 6 } };
+            ["Company 3"] = new[] { 8, 8, 6 }, ["Enemy 2"] = new[] { 6, 6, 6, 6 } };
         foreach (var (name, ranks) in expected)
         {
             var company = Game.Company(name);

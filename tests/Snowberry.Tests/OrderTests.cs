@@ -37,7 +37,7 @@ public class OrderTests
         Game.Do("press F", "wait 4");
         Assert.True(Game.Heard("fire") && Game.Heard("shot") && Game.Heard("impact"));
         Assert.Equal(8, Game.Company("Company 1").getNumberOfSoldiersWithLoadedGuns());
-        Assert.True(enemy.soldierCount < 24, "no enemy soldier was hit");
+        Assert.True(enemy.soldierCount < 22, "no enemy soldier was hit");
         Assert.True(Game.Heard("hit"));
         Assert.True(enemy.morale < 100);
         var ranks = Game.Alive(enemy).GroupBy(Game.Rank).OrderBy(g => g.Key).Select(g => g.Count()).ToArray();
@@ -51,7 +51,7 @@ public class OrderTests
         Game.Start();
         var company = Game.Company("Company 3");
         Game.Do("press 3", "press P", "wait 4", "press F", "wait 3");
-        Assert.Equal(4, company.getNumberOfSoldiersWithLoadedGuns());
+        Assert.Equal(6, company.getNumberOfSoldiersWithLoadedGuns());
         Game.Do("press R", "wait 10");
         Assert.True(Game.Heard("reload"));
         Assert.Equal(company.soldierCount, company.getNumberOfSoldiersWithLoadedGuns());

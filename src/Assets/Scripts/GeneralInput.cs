@@ -117,7 +117,7 @@ public class GeneralInput : MonoBehaviour, InputSystemMaster.ICompanyControlActi
     public void backward() {
         if (this.addressedCompany != null)
         {
-            
+            StartCoroutine(addressedCompany.fallback());
         }
     }
     public void march() {
