@@ -155,6 +155,16 @@ public static class Program
                 ", casualties " + ((int)Host.Get(company, "initialSoldierCount") - company.soldierCount) + ", morale " + F(company.morale) +
                 ", energy " + F(company.energy) + motion);
         }
+        var rig = Host.SceneObjects().Select(o => o.GetComponent<CameraFollow>()).FirstOrDefault(c => c != null);
+        if (rig != null)
+        {
+            Vector3 look = rig.transform.GetChild(0).rotation.eulerAngles, p = rig.transform.position;
+            float pitch = look.x > 180 ? look.x - 360 : look.x;
+            int off = Host.SceneObjects().Select(o => o.GetComponent<redcoat_constraints>()).Count(r => r != null &&
+                !((Behaviour[])Host.Get(r, "constraints")).Any(b => b.enabled));
+            Console.WriteLine("camera at (" + F(p.x) + ", " + F(p.y) + ", " + F(p.z) + ") looking heading " + F(look.y) + ", pitch " + F(pitch) +
+                "; soldiers with constraints off: " + off);
+        }
         var ender = Host.SceneObjects().Select(o => o.GetComponent<BattleEnder>()).FirstOrDefault(b => b != null);
         if (ender != null) Console.WriteLine("battle: " + Host.Get(ender, "status"));
     }

@@ -167,8 +167,7 @@ namespace UnityEngine
             if (layerIndex > 0) weights[layerIndex] = weight;
         }
 
-        // the state that the layer's state machine is in
-        public string CurrentStateName(int layerIndex) => runs?[layerIndex].state?.name;
+        internal string StateName(int layerIndex) => runs?[layerIndex].state?.name;
 
         internal void Tick(float dt)
         {

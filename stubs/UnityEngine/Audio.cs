@@ -56,7 +56,7 @@ namespace UnityEngine
             if (clip == null) return;
             playing = true;
             position = 0;
-            Host.heard.Add((name, clip.name));
+            Host.heard.Add((this, clip.name));
         }
 
         public void Stop()
@@ -74,7 +74,7 @@ namespace UnityEngine
                 Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
                 return;
             }
-            Host.heard.Add((name, clip.name));
+            Host.heard.Add((this, clip.name));
         }
 
         // the samples that this source plays now, ending at its play position

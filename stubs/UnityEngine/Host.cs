@@ -16,8 +16,8 @@ namespace UnityEngine
         public static bool quitRequested;
         public static string currentScene { get; internal set; }
 
-        // clips started on an AudioSource: (object name, clip name), oldest first; the host empties it when it has shown them
-        public static readonly List<(string source, string clip)> heard = new List<(string, string)>();
+        // clips started on an AudioSource, oldest first; the host empties it when it has shown them
+        public static readonly List<(AudioSource source, string clip)> heard = new List<(AudioSource, string)>();
 
         public static void RegisterScene(string name, Action build) => Engine.scenes[name] = build;
 
@@ -80,6 +80,9 @@ namespace UnityEngine
         // an animator controller asset, read from the project's JSON file
         public static RuntimeAnimatorController LoadAnimatorController(string path) =>
             RuntimeAnimatorController.FromJson(System.IO.Path.GetFileNameWithoutExtension(path), System.IO.File.ReadAllText(path));
+
+        // the state that an animator's layer is in (what the editor's Animator window shows)
+        public static string AnimatorState(Animator animator, int layer) => animator.StateName(layer);
 
         public static void SetTerrainHeight(Terrain terrain, Func<float, float, float> height) => terrain.height = height;
 

@@ -39,4 +39,45 @@ public class FormationRuleTests
         Assert.Equal(0.8f, last[1].x - last[0].x, 3);
         Assert.True(last.All(p => p.y < front[0].y), "the last rank stands behind the first");
     }
+
+    static List<Vector3> Spots(Company c) =>
+        Game.Alive(c).Select(s => c.extractPosition(Game.Formation(c).getAssignedSpot(s.getSoldierData()))).ToList();
+
+    // both commander positions, both directions, each with a short last rank (22 soldiers, 8 wide)
+    [Theory]
+    [InlineData("Company 3", true)]
+    [InlineData("Company 3", false)]
+    [InlineData("Enemy 1", true)]
+    [InlineData("Enemy 1", false)]
+    public void TurningReranksForTheNewFront(string name, bool left)
+    {
+        Game.Start();
+        var company = Game.Company(name);
+        var before = Game.Alive(company).ToDictionary(s => s, s => s.transform.position);
+        float heading = company.transform.rotation.eulerAngles.y;
+        company.StartCoroutine(company.turnFormation(left ? FormationConstraints.Eyes.left : FormationConstraints.Eyes.right));
+        Game.Do("wait 1");
+        var formation = Game.Formation(company);
+        Assert.Equal((3, 8), ((int)Host.Get(formation, "width"), (int)Host.Get(formation, "depth")));
+        Assert.Equal((heading + (left ? 270 : 90)) % 360, company.transform.rotation.eulerAngles.y, 1);
+        var spots = Spots(company);
+        Assert.Equal(22, spots.Distinct().Count());
+        Assert.All(Game.Alive(company), s => Assert.True(Vector3.Distance(before[s],
+            company.extractPosition(formation.getAssignedSpot(s.getSoldierData()))) < 2f, "a soldier's new spot is far from where he stood"));
+        Assert.All(Ranks(company).Take(7), r => Assert.Equal(3, r.Count));
+    }
+
+    [Fact]
+    public void LineToColumnAndBackKeepsEverySoldierAtADistinctSpot()
+    {
+        Game.Start();
+        var company = Game.Company("Company 3");
+        var formation = Game.Formation(company);
+        formation.changeFormation(new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.widthOnly, 5f));
+        Assert.Equal(new[] { 5, 5, 5, 5, 2 }, Ranks(company).Where(r => r.Count > 0).Select(r => r.Count));
+        Assert.Equal(22, Spots(company).Distinct().Count());
+        formation.changeFormation(new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.depthOnly, 2f));
+        Assert.Equal(new[] { 11, 11 }, Ranks(company).Where(r => r.Count > 0).Select(r => r.Count));
+        Assert.Equal(22, Spots(company).Distinct().Count());
+    }
 }
