@@ -382,7 +382,7 @@ public class RectangleFormation : FormationConstraints.Formation
 
                 if (file < end)
                     return soldiers[rank + 1][0];
-                if(file > width - end)
+                if(file >= width - end)
                     return soldiers[rank + 1][soldiers[rank + 1].Count - 1];
                 return soldiers[rank + 1][file - end];
             }

@@ -165,6 +165,9 @@ public static class Program
             Console.WriteLine("camera at (" + F(p.x) + ", " + F(p.y) + ", " + F(p.z) + ") looking heading " + F(look.y) + ", pitch " + F(pitch) +
                 "; soldiers with constraints off: " + off);
         }
+        var canvas = ((GameObject)Host.Get(input, "canvas")).GetComponent<Canvas>();
+        Console.WriteLine("view: " + (BattleControl.renderingCamera == null ? "no camera" : BattleControl.renderingCamera.name) +
+            ", HUD canvas " + canvas.renderMode + (canvas.transform.parent == null ? "" : " on " + canvas.transform.parent.name));
         var ender = Host.SceneObjects().Select(o => o.GetComponent<BattleEnder>()).FirstOrDefault(b => b != null);
         if (ender != null) Console.WriteLine("battle: " + Host.Get(ender, "status"));
     }

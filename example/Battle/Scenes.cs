@@ -108,7 +108,7 @@ public static class Scenes
         companies[0] = BuildCompany("Company 1", 0, new Vector3(0, 0, 0), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, false);
         companies[1] = BuildCompany("Company 2", 0, new Vector3(-45, 0, -5), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.depthOnly, 4f, false);
         companies[2] = BuildCompany("Company 3", 0, new Vector3(45, 0, -5), 0, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, false, 22);
-        BuildCompany("Enemy 1", 1, new Vector3(0, 0, 80), 180, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 8f, true, 22, RectangleFormation.CommanderPos.front_right);
+        BuildCompany("Enemy 1", 1, new Vector3(0, 0, 80), 180, soldierPrefab, RectangleFormation.WidthDepthRatioType.widthOnly, 12f, true, 34, RectangleFormation.CommanderPos.front_right);
         BuildCompany("Enemy 2", 1, new Vector3(110, 0, 230), 200, soldierPrefab, RectangleFormation.WidthDepthRatioType.ratio, 2f, true);
 
         var input = new GameObject("GeneralInput");

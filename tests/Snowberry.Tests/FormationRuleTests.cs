@@ -43,7 +43,7 @@ public class FormationRuleTests
     static List<Vector3> Spots(Company c) =>
         Game.Alive(c).Select(s => c.extractPosition(Game.Formation(c).getAssignedSpot(s.getSoldierData()))).ToList();
 
-    // both commander positions, both directions, each with a short last rank (22 soldiers, 8 wide)
+    // both commander positions, both directions, each with a short last rank (22 soldiers 8 wide, 34 soldiers 12 wide)
     [Theory]
     [InlineData("Company 3", true)]
     [InlineData("Company 3", false)]
@@ -58,13 +58,14 @@ public class FormationRuleTests
         company.StartCoroutine(company.turnFormation(left ? FormationConstraints.Eyes.left : FormationConstraints.Eyes.right));
         Game.Do("wait 1");
         var formation = Game.Formation(company);
-        Assert.Equal((3, 8), ((int)Host.Get(formation, "width"), (int)Host.Get(formation, "depth")));
+        int depth = name == "Enemy 1" ? 12 : 8;
+        Assert.Equal((3, depth), ((int)Host.Get(formation, "width"), (int)Host.Get(formation, "depth")));
         Assert.Equal((heading + (left ? 270 : 90)) % 360, company.transform.rotation.eulerAngles.y, 1);
         var spots = Spots(company);
-        Assert.Equal(22, spots.Distinct().Count());
+        Assert.Equal(spots.Count, spots.Distinct().Count());
         Assert.All(Game.Alive(company), s => Assert.True(Vector3.Distance(before[s],
             company.extractPosition(formation.getAssignedSpot(s.getSoldierData()))) < 2f, "a soldier's new spot is far from where he stood"));
-        Assert.All(Ranks(company).Take(7), r => Assert.Equal(3, r.Count));
+        Assert.All(Ranks(company).Take(depth - 1), r => Assert.Equal(3, r.Count));
     }
 
     [Fact]

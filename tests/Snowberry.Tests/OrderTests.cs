@@ -37,11 +37,11 @@ public class OrderTests
         Game.Do("press F", "wait 4");
         Assert.True(Game.Heard("fire") && Game.Heard("shot") && Game.Heard("impact"));
         Assert.Equal(8, Game.Company("Company 1").getNumberOfSoldiersWithLoadedGuns());
-        Assert.True(enemy.soldierCount < 22, "no enemy soldier was hit");
+        Assert.True(enemy.soldierCount < 34, "no enemy soldier was hit");
         Assert.True(Game.Heard("hit"));
         Assert.True(enemy.morale < 100);
         var ranks = Game.Alive(enemy).GroupBy(Game.Rank).OrderBy(g => g.Key).Select(g => g.Count()).ToArray();
-        Assert.Equal(new[] { 8, 8 }, ranks.Take(2));
+        Assert.Equal(new[] { 12, 12 }, ranks.Take(2));
     }
 
     // job 4

@@ -14,7 +14,7 @@ public class StartTests
         {
             var company = Game.Company(name);
             var soldiers = Game.Soldiers(company);
-            Assert.Equal(name == "Company 3" || name == "Enemy 1" ? 22 : 24, soldiers.Count);
+            Assert.Equal(name == "Company 3" ? 22 : name == "Enemy 1" ? 34 : 24, soldiers.Count);
             var formation = Game.Formation(company);
             foreach (var s in soldiers)
             {
