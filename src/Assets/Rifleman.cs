@@ -19,7 +19,7 @@ public abstract class Rifleman : Soldier {
         }
 
         setTargetedUnit(targets[0].getTroop());
-        ((RedCoat)this).log.Add("attacking " + ((RedCoat)targetedUnit).getSoldierData().getID().ToString() + " from ranged");
+        ((RedCoat)this).log.Add("attacking " + (targetedUnit as RedCoat)?.getSoldierData().getID().ToString() + " from ranged");
         return targetedUnit;
     }
 
