@@ -116,6 +116,7 @@ public class MicControlC : MonoBehaviour
     {
         if (timer == 6)
         {
+            Microphone.End(selectedDevice);
             ac.GetData(array, 0);
             GetComponent<AudioSource>().clip.SetData(array, 0);
             Debug.Log(GetComponent<AudioSource>().clip.samples + " ; " + GetComponent<AudioSource>().clip.channels);

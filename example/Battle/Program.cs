@@ -28,7 +28,7 @@ public static class Program
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#")) continue;
             Console.WriteLine("> " + line);
-            try { Command(line); }
+            try { Command(line); ShowLevel(); }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("? " + e.Message); }
             PrintLog();
             PrintHeard();
@@ -84,6 +84,14 @@ public static class Program
                 Console.WriteLine("? unknown command " + w[0]);
                 break;
         }
+    }
+
+    // the Tools scene's level bar shows the microphone's loudness
+    static void ShowLevel()
+    {
+        var mic = Host.SceneObjects().Select(o => o.GetComponent<MicControlC>()).FirstOrDefault(m => m != null);
+        var bar = Host.SceneObjects().Select(o => o.GetComponent<UIBarUpdater>()).FirstOrDefault(b => b != null);
+        if (mic != null && bar != null) bar.update(mic.loudness);
     }
 
     static void Click(string label)

@@ -117,6 +117,7 @@ namespace UnityEngine
         internal static void Setup(string[] devices, float[] samples, int frequency)
         {
             names = devices;
+            recordings.Clear();
             source = samples ?? new float[0];
             sourceFrequency = frequency;
         }

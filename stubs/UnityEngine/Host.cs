@@ -27,6 +27,12 @@ namespace UnityEngine
             Engine.LoadSceneNow();
         }
 
+        // a new session of the player: the game clock starts again at 0 (the next scene loads at time 0)
+        public static void ResetClock()
+        {
+            Engine.time = Engine.fixedTime = 0;
+        }
+
         public static void SetFrameRate(float framesPerSecond) => Engine.deltaTime = 1f / framesPerSecond;
 
         public static void Frame() => Engine.Frame();

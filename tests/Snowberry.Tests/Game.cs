@@ -12,6 +12,7 @@ public static class Game
     public static void Start(bool vr = false, int seed = 1)
     {
         UnityEngine.Random.InitState(seed);
+        Host.ResetClock();
         Host.onLog = line => { };
         Host.quitRequested = false;
         BattleControl.deleteAllTroops();
