@@ -67,5 +67,11 @@ public class SoldierRuleTests
         float[] v = targets.Select(t => s.aimVal(t, true)).ToArray();
         Assert.True(v[0] > v[1] && v[0] > v[2] && v[1] > 0 && v[2] > 0);
         Assert.Equal(0f, v[3]);
+
+        // with every enemy behind him he takes his dummy target
+        s.transform.rotation = Quaternion.Euler(0, 180, 0);
+        targets[3].transform.position = at + new Vector3(0, 0, 20);
+        var best = typeof(Rifleman).GetMethod("findBestTarget", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Assert.IsType<DummyTarget>(best.Invoke(s, new object[] { true }));
     }
 }
