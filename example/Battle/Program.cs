@@ -74,6 +74,7 @@ public static class Program
                 Host.Frame();
                 break;
             case "scene":
+                if (rest == "Battle") BattleControl.deleteAllTroops();   // a fresh battle, as BattleEnder leaves it for Replay
                 SceneManager.LoadScene(rest);
                 Host.Frame();
                 break;
