@@ -148,11 +148,9 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Set(name, "bool", value ? 1 : 0);
         public void SetTrigger(string name) => Set(name, "trigger", 1);
         public void ResetTrigger(string name) => Set(name, "trigger", 0);
-        public float GetFloat(string name) => Get(name);
         public int GetInteger(string name) => (int)Get(name);
         public bool GetBool(string name) => Get(name) != 0;
 
-        public int layerCount => controller == null ? 0 : controller.layers.Count;
         public int GetLayerIndex(string layerName) => controller == null ? -1 : controller.layers.FindIndex(l => l.name == layerName);
 
         float[] Weights()
@@ -160,7 +158,6 @@ namespace UnityEngine
             if (weights == null) weights = controller == null ? new float[0] : controller.layers.ConvertAll(l => l.weight).ToArray();
             return weights;
         }
-        public float GetLayerWeight(int layerIndex) => Weights()[layerIndex];
         public void SetLayerWeight(int layerIndex, float weight)
         {
             if (layerIndex < 0 || layerIndex >= Weights().Length) { Debug.LogError("Invalid Layer Index '" + layerIndex + "'"); return; }

@@ -42,7 +42,6 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public bool mute;
-        public bool playOnAwake;
         float vol = 1;
         [NonSerialized] bool playing;
         [NonSerialized] float position;

@@ -52,14 +52,12 @@ namespace UnityEngine.Animations
         public float weight = 1f;
         List<ConstraintSource> sources = new List<ConstraintSource>();
 
-        public int sourceCount => sources.Count;
         public int AddSource(ConstraintSource source)
         {
             sources.Add(source);
             return sources.Count - 1;
         }
         public void RemoveSource(int index) => sources.RemoveAt(index);
-        public ConstraintSource GetSource(int index) => sources[index];
         public void GetSources(List<ConstraintSource> sources)
         {
             sources.Clear();

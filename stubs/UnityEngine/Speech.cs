@@ -60,7 +60,6 @@ namespace UnityEngine.Windows.Speech
     {
         readonly string[] keywords;
         public KeywordRecognizer(string[] keywords, ConfidenceLevel minimumConfidence) { this.keywords = (string[])keywords.Clone(); }
-        public IEnumerable<string> Keywords => keywords;
 
         internal override void Hear(string phrase)
         {
