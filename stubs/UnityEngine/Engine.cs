@@ -406,11 +406,6 @@ namespace UnityEngine
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         // a renderer draws debug rays; there is none here
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        static string FirstFrame(Exception e)
-        {
-            var lines = (e.StackTrace ?? "").Split('\n');
-            return lines.Length > 0 ? lines[0].Trim() : "";
-        }
     }
 }
 
