@@ -182,6 +182,7 @@ public class RectangleFormation : FormationConstraints.Formation
                 widthAndDepth[1] = wD[1];
                 break;
         }
+        widthAndDepth[1] = (int)Mathf.Ceil(((float)soldierCount) / Mathf.Max(1, widthAndDepth[0])); // as many ranks as the soldiers fill
         return widthAndDepth;
     }
 

@@ -81,4 +81,22 @@ public class FormationRuleTests
         Assert.Equal(new[] { 11, 11 }, Ranks(company).Where(r => r.Count > 0).Select(r => r.Count));
         Assert.Equal(22, Spots(company).Distinct().Count());
     }
+
+    // 21 soldiers 8 wide turned make 7 ranks of 3: a death in the last rank closes it up
+    [Fact]
+    public void AfterCasualtiesATurnedFormationKeepsWholeRanks()
+    {
+        Game.Start();
+        var company = Game.Company("Company 1");
+        foreach (var s in Game.Alive(company).Where(s => Game.Rank(s) == 2).Take(3)) s.die();
+        company.StartCoroutine(company.turnFormation(FormationConstraints.Eyes.left));
+        Game.Do("wait 1");
+        var formation = Game.Formation(company);
+        Assert.Equal((3, 7), ((int)Host.Get(formation, "width"), (int)Host.Get(formation, "depth")));
+        var last = Game.Alive(company).First(s => Game.Rank(s) == 6);
+        last.die();
+        Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+        Assert.Equal(20, Ranks(company).Sum(r => r.Count));
+        Assert.Equal(20, Spots(company).Distinct().Count());
+    }
 }
