@@ -117,7 +117,7 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             Vector3 d = direction.normalized;
             if (d == Vector3.zero) return hits.ToArray();
-            foreach (var c in Engine.engineComponents.ToArray())
+            foreach (var c in Engine.engineComponents)
             {
                 if (!(c is Collider col) || !col.enabled || col.destroyed || col.gameObject.asset || !col.gameObject.activeInHierarchy) continue;
                 if (col.gameObject.layer == LayerMask.NameToLayer("Ignore Raycast")) continue;
@@ -129,7 +129,7 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
-            foreach (var c in Engine.engineComponents.ToArray())
+            foreach (var c in Engine.engineComponents)
             {
                 if (!(c is Rigidbody rb) || rb.destroyed || rb.isKinematic || rb.gameObject.asset || !rb.gameObject.activeInHierarchy) continue;
                 if (rb.useGravity) rb.velocity += dt * gravity;
