@@ -107,11 +107,7 @@ namespace UnityEngine
         {
             var m = Method(mb.GetType(), name);
             if (m == null) return;
-            try
-            {
-                object r = m.Invoke(mb, null);
-                if (r is IEnumerator e) StartCoroutine(mb, e);
-            }
+            try { m.Invoke(mb, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
