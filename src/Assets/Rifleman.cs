@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class Rifleman : Soldier {
-    [SerializeField] protected Soldier targetedUnit { get; private set; }
+    [field: SerializeField] protected Soldier targetedUnit { get; private set; }
 
     protected float aimTimer;
     private List<OrderedListElement> targets;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class Soldier : Unit {
-    [SerializeField] protected Soldier meleeTarget { get; private set; }
+    [field: SerializeField] protected Soldier meleeTarget { get; private set; }
 
     protected bool dead;
     [SerializeField] protected DummyTarget dummyTarget;
