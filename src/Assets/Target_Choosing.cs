@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class Target_Choosing : MonoBehaviour {
-    private List<OrderedListElement> targets;
+    private List<OrderedListElement> targets = new List<OrderedListElement>();
     public void addElement(OrderedListElement newElement) {
         int t = 0;
         foreach (OrderedListElement tg in targets) {
