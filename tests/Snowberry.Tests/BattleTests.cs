@@ -31,7 +31,7 @@ public class BattleTests
         Assert.True(ambience.volume < 0.1f || company.numberOfSoldiersEngagedInMelee > company.soldierCount * 0.333f);
     }
 
-    // job 14: a broken company retreats by itself and does not regroup
+    // job 14: a broken company retreats by itself, halting its march, and does not regroup
     [Fact]
     public void ABrokenCompanyRetreatsForGood()
     {
@@ -39,9 +39,11 @@ public class BattleTests
         var company = Game.Company("Company 2");
         var retreat = (AudioSource)Host.Get(company.commandsPlayer, "retreatSound");
         Vector3 at = company.transform.position;
+        Game.Do("press 2", "press W", "wait 2");
         Break(company);
         Game.Do("wait 15");
         Assert.True(company.isFallingBack);
+        Assert.False(company.isMoving || company.isStepping || ((AudioSource)Host.Get(company, "marchingSongAudio")).isPlaying);
         Assert.True(company.transform.position.z < at.z - 60);
         Assert.True(retreat.volume > 0.5f);
         Assert.All(Game.Alive(company), s => Assert.True(s.transform.position.z < at.z - 20));

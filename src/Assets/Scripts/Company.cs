@@ -719,6 +719,12 @@ public class Company : Squad
             return;
         }
 
+        if (this.isStepping)
+        {
+            this.marchingSongAudio.Stop();
+        }
+        this.isMoving = this.wheel_order = this.forward_order = this.isStepping = this.isCharging = false;
+
         this.isFallingBack = true;
         foreach (RedCoat soldier in this.soldiers.Values)
         {
