@@ -95,7 +95,7 @@ public class MicControlC : MonoBehaviour
 
     public void StartMicrophone()
     {
-        if (timer == 5)
+        if (!Microphone.IsRecording(selectedDevice))
         {
             ac = Microphone.Start(selectedDevice, true, 10, maxFreq);
         }
@@ -114,7 +114,7 @@ public class MicControlC : MonoBehaviour
 
     public void StopMicrophone()
     {
-        if (timer == 6)
+        if (ac != null && Microphone.IsRecording(selectedDevice))
         {
             Microphone.End(selectedDevice);
             ac.GetData(array, 0);

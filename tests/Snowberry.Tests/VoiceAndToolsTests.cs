@@ -96,7 +96,7 @@ public class VoiceAndToolsTests
         Assert.Equal("hello theregeneral", Game.Find<Text>("Hypotheses").text);
     }
 
-    // job 24: choose the device, hold T to speak (the fifth press records), hear it played back
+    // job 24: choose the device, hold T to speak, hear it played back; each press records again
     [Fact]
     public void MicrophoneRecordsAndPlaysBack()
     {
@@ -105,16 +105,17 @@ public class VoiceAndToolsTests
         Assert.Equal("Built-in Microphone", mic.selectedDevice);
         Game.Do("click Headset Microphone");
         Assert.Equal("Headset Microphone", mic.selectedDevice);
-        Game.Do("press T 0.2", "press T 0.2", "press T 0.2", "press T 0.2");
-        Assert.False(Microphone.IsRecording("Headset Microphone"));
-        Host.PressKey("T");
-        Game.Do("wait 1");
-        Assert.True(Microphone.IsRecording("Headset Microphone"));
-        Host.ReleaseKey("T");
-        Game.Do("wait 0.5");
-        Assert.False(Microphone.IsRecording("Headset Microphone"));
-        Assert.True(mic.GetComponent<AudioSource>().isPlaying);
-        Assert.InRange(mic.loudness, 100f, 400f);
+        for (int press = 0; press < 2; press++)
+        {
+            Host.PressKey("T");
+            Game.Do("wait 1");
+            Assert.True(Microphone.IsRecording("Headset Microphone"));
+            Host.ReleaseKey("T");
+            Game.Do("wait 0.5");
+            Assert.False(Microphone.IsRecording("Headset Microphone"));
+            Assert.True(mic.GetComponent<AudioSource>().isPlaying);
+            Assert.InRange(mic.loudness, 100f, 400f);
+        }
         Game.Do("press G");
         Assert.False((bool)Host.Get(mic, "micSelected"));
     }
@@ -124,12 +125,12 @@ public class VoiceAndToolsTests
     {
         StartTools();
         var mic = Game.Find<MicControlC>("MicControl");
-        Game.Do("click Headset Microphone");
+        Game.Do("click Headset Microphone");   // choosing the device starts it
         mic.micControl = MicControlC.micActivation.PushToSpeak;
-        for (int i = 0; i < 5; i++) Game.Do("press T");
-        Assert.True(Microphone.IsRecording("Headset Microphone"));
         Game.Do("press T");
         Assert.False(Microphone.IsRecording("Headset Microphone"));
+        Game.Do("press T");
+        Assert.True(Microphone.IsRecording("Headset Microphone"));
 
         StartTools();
         mic = Game.Find<MicControlC>("MicControl");
