@@ -472,6 +472,9 @@ public class RectangleFormation : FormationConstraints.Formation
             if (formationStillValid(soldierCount()))
                     return;
 
+            for (int i = soldiers.Count; i < depth; i++)
+                soldiers.Add(new List<RectangleFormationSoldierData>());
+
             Action<RectangleFormationSoldierData> relocateSoldier = (RectangleFormationSoldierData remaining) =>
             {
                 if (remaining.getRank() >= depth || remaining.getFile() >= width)
@@ -517,7 +520,7 @@ public class RectangleFormation : FormationConstraints.Formation
                 anglePoint = soldiers[0][0].getSoldierInstance().transform.position;
                 return;
             }
-            anglePoint = soldiers[0][width-1].getSoldierInstance().transform.position;
+            anglePoint = soldiers[0][soldiers[0].Count - 1].getSoldierInstance().transform.position;
         }
     }
     public override Vector3 turn(FormationConstraints.Eyes direction) 
@@ -718,6 +721,7 @@ public class RectangleFormation : FormationConstraints.Formation
                     company.notifyNewPosition(soldier.getID());
                 }
             }
+            formUp();
         }
     }
 

@@ -77,9 +77,24 @@ public class FormationRuleTests
         formation.changeFormation(new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.widthOnly, 5f));
         Assert.Equal(new[] { 5, 5, 5, 5, 2 }, Ranks(company).Where(r => r.Count > 0).Select(r => r.Count));
         Assert.Equal(22, Spots(company).Distinct().Count());
+        var files = Ranks(company).Take(4).Select(r => r.Select(s => formation.getAssignedSpot(s).x).ToArray()).ToList();
+        Assert.All(files.Where((r, i) => i != 1), r => Assert.Equal(files[0], r));   // the old short rank no longer stands centred
         formation.changeFormation(new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.depthOnly, 2f));
         Assert.Equal(new[] { 11, 11 }, Ranks(company).Where(r => r.Count > 0).Select(r => r.Count));
         Assert.Equal(22, Spots(company).Distinct().Count());
+    }
+
+    // 24 soldiers 4 deep: at 8 soldiers the files fall to 2 and a fourth rank is formed anew
+    [Fact]
+    public void ADepthSetFormationNarrowsAsItLosesSoldiers()
+    {
+        Game.Start();
+        var company = Game.Company("Company 2");
+        foreach (var s in Game.Alive(company).Take(16)) s.die();
+        var formation = Game.Formation(company);
+        Assert.Equal((2, 4), ((int)Host.Get(formation, "width"), (int)Host.Get(formation, "depth")));
+        Assert.Equal(new[] { 2, 2, 2, 2 }, Ranks(company).Select(r => r.Count));
+        Assert.Equal(8, Spots(company).Distinct().Count());
     }
 
     // 21 soldiers 8 wide turned make 7 ranks of 3: a death in the last rank closes it up

@@ -67,6 +67,18 @@ public class MovementTests
         Assert.True(Heading(company) > heading + 20);
     }
 
+    // job 9: a column of four, one short rank five wide, wheels about its last soldier
+    [Fact]
+    public void AShortSingleRankWheels()
+    {
+        Game.Start();
+        var company = Game.Company("Company 2");
+        foreach (var s in Game.Alive(company).Skip(4)) s.die();
+        Game.Do("press 2", "press K", "wait 8", "press D", "wait 5");
+        Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
+        Assert.InRange(Heading(company), 5f, 180f);
+    }
+
     // jobs 10 and 15: backward falls back, tiring the company; rest restores it; exhaustion costs morale
     [Fact]
     public void BackwardFallsBackAndTiresTheCompany()
