@@ -119,14 +119,14 @@ public class RedCoat : Rifleman
         chargeSpeed = .88f + .24f * UnityEngine.Random.value;
         animator.SetFloat("individualMarchingSpeed", chargeSpeed);
 
-        reloadingState = 3;
+        reloadingState = ReloadingState.loaded;
     }   
 
     private IEnumerator animatorUpdateDebug() {
         while (true) {
             currentState = stateGraph.currentAction.name;
-            rank = ((RectangleFormation.RectangleFormationSoldierData)(object)soldierData).getRank();
-            file = ((RectangleFormation.RectangleFormationSoldierData)(object)soldierData).getFile();
+            rank = ((RectangleFormation.RectangleFormationSoldierData)soldierData).getRank();
+            file = ((RectangleFormation.RectangleFormationSoldierData)soldierData).getFile();
             yield return new WaitForSeconds(0.1f);
         }
     }
@@ -150,13 +150,13 @@ public class RedCoat : Rifleman
             case Soldier_Action.fix:
             return !bayonetFixed && !isAlreadySideStepping();
             case Soldier_Action.make_ready:
-            return getSoldierData().satisfiesPositionConstraints(Soldier_Action.shoot) && reloadingState==3 && !isAlreadySideStepping();
+            return getSoldierData().satisfiesPositionConstraints(Soldier_Action.shoot) && reloadingState==ReloadingState.loaded && !isAlreadySideStepping();
             case Soldier_Action.present:
             return getSoldierData().satisfiesPositionConstraints(Soldier_Action.shoot) && !isAlreadySideStepping();
             case Soldier_Action.charge_bayonet:
             return getSoldierData().satisfiesPositionConstraints(Soldier_Action.charge_bayonet) && !isAlreadySideStepping();
             case Soldier_Action.reload:
-            return reloadingState < 3 && !isAlreadySideStepping();
+            return reloadingState < ReloadingState.loaded && !isAlreadySideStepping();
             case Soldier_Action.halt:
             case Soldier_Action.shoulder_arms:
             return true;
