@@ -31,7 +31,7 @@ public class Company : Squad
     private GameObject positionMarker;
 
     // Fatigue system
-    public float energy { get; private set; } = 100;
+    public float energy { get; private set; } = maxEnergy;
 
     private const float maxEnergy = 100f;
 
@@ -148,7 +148,7 @@ public class Company : Squad
             RedCoat soldier = newSoldierInstance.GetComponent<RedCoat>();
             soldier.ini(this, formation.initializeSoldierData(id), getFaction());
             animationDelegator.addAnimator(newSoldierInstance);
-            newSoldierInstance.transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
+            newSoldierInstance.transform.localScale = new Vector3(RedCoat.soldierScale, RedCoat.soldierScale, RedCoat.soldierScale);
             this.soldiers.Add(id, soldier);
         }
         
@@ -220,7 +220,7 @@ public class Company : Squad
             {
                 this.formation.getAnglePoint(out var axis, out var distance, left);
                 float speed = Time.deltaTime * 360f * maxSpeed / ((left ? -distance : distance) * (Mathf.PI * 2));
-                this.transform.RotateAround(axis, new Vector3(0f, 1f, 0f), speed); // rotation
+                this.transform.RotateAround(axis, Vector3.up, speed); // rotation
                 foreach (var soldier in soldiers.Values)
                 {
                     if (!soldier.died())
@@ -249,11 +249,11 @@ public class Company : Squad
             {
                 if (!soldier.died())
                 {
-                    position += soldier.transform.position / (float) soldierCount;
+                    position += soldier.transform.position / soldierCount;
                 }
             }
         }
-        this.transform.position = position + this.transform.rotation * ( 0.8f * this.formation.getCommanderOffset());;
+        this.transform.position = position + this.transform.rotation * ( 0.8f * this.formation.getCommanderOffset());
     }
     
 
@@ -301,7 +301,7 @@ public class Company : Squad
                 yield break;
             }
             //extract the assigned position after each update
-            assignedPosition = extractPosition(this.formation.getAssignedSpot(soldier.getSoldierData()));;
+            assignedPosition = extractPosition(this.formation.getAssignedSpot(soldier.getSoldierData()));
         }
 
         lock (soldier)
@@ -430,25 +430,21 @@ public class Company : Squad
         this.isMoving = this.wheel_order = this.forward_order = this.isStepping = false;
 
         this.transform.Translate(this.formation.turn(eyes));
-        this.transform.Rotate(new Vector3(0f, (int)(eyes == FormationConstraints.Eyes.left ? -90 : 90), 0));
+        this.transform.Rotate(new Vector3(0f, eyes == FormationConstraints.Eyes.left ? -90 : 90, 0));
     }
 
     public IEnumerator formLine()
     {
         yield return new WaitForSeconds(delayAfterOrder);
         this.formation.changeFormation(
-            new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.depthOnly, 2f)
-            {
-            });
+            new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.depthOnly, 2f));
     }
 
     public IEnumerator formColumn()
     {
         yield return new WaitForSeconds(delayAfterOrder);
         this.formation.changeFormation(
-            new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.widthOnly, 5f)
-            {
-            });
+            new RectangleFormation.RectangleFormationChangeData(RectangleFormation.WidthDepthRatioType.widthOnly, 5f));
     }
 
     public IEnumerator action(RedCoat.Soldier_Action order)
@@ -747,7 +743,7 @@ public class Company : Squad
             if (!soldier.died())
             {
                 // don't add dead soldiers
-                result.Add((RedCoat) soldier);
+                result.Add(soldier);
             }
         }
 
