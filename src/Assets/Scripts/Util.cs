@@ -14,26 +14,26 @@ public static class Util
     //return ray origin if origin is point on plane --- return NaN vector if ray is parallel to plane
     public static Vector3 getPlaneVectorIntersection(Vector4 plane, Vector3 vOrigin, Vector3 vDirection)
     {
-        float num = Vector3.Dot(plane, vDirection);
-        float num2 = plane.w - Vector3.Dot(plane, vOrigin);
-        if (num2 == 0.0f)
+        float normalDotDirection = Vector3.Dot(plane, vDirection);
+        float originToPlane = plane.w - Vector3.Dot(plane, vOrigin);
+        if (originToPlane == 0.0f)
         {
             return vOrigin;
         }
-        if (num == 0.0f)
+        if (normalDotDirection == 0.0f)
         {
             return new Vector3(float.NaN, float.NaN, float.NaN);
         }
-        float num3 = num2 / num;
-        return vOrigin + num3 * vDirection;
+        float distanceAlongRay = originToPlane / normalDotDirection;
+        return vOrigin + distanceAlongRay * vDirection;
     }
 
     //search point on line whose distance is shortest from another point (origin of line needs not to be aligned with line)
     public static Vector3 FindNearestPointOnLine(Vector3 origin, Vector3 direction, Vector3 point)
     {
         direction.Normalize();
-        float num = Vector3.Dot(point - origin, direction);
-        return origin + direction * num;
+        float distanceAlongLine = Vector3.Dot(point - origin, direction);
+        return origin + direction * distanceAlongLine;
     }
 
     //pick a random object of a collection
