@@ -94,7 +94,7 @@ public class RectangleFormation : FormationConstraints.Formation
     {
         this.widthDepthRatioType = widthDepthRatioType;
         if(widthDepthRatioType == WidthDepthRatioType.ratio)
-            this.widthDepthRatio = (float) widthDepth;
+            this.widthDepthRatio = widthDepth;
         else
             this.widthDepth = widthDepth;
 

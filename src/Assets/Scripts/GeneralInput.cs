@@ -187,8 +187,7 @@ public class GeneralInput : MonoBehaviour, InputSystemMaster.ICompanyControlActi
 
     public void wheel() {
         if (this.addressedCompany != null) {
-            bool param = this.param == 1;
-            StartCoroutine(addressedCompany.wheel(param));
+            StartCoroutine(addressedCompany.wheel(this.param == 1));
         }
         
     }

@@ -18,7 +18,7 @@ public class canvasRenderer : MonoBehaviour
             RectTransform trans = this.gameObject.GetComponent<RectTransform>();
             trans.localPosition = new Vector3(0, 2.0f, 2.68f);
             trans.localScale = 0.005f * Vector3.one;
-            trans.localRotation = Quaternion.Euler(0, 0, 0);
+            trans.localRotation = Quaternion.identity;
         }
     }
 

@@ -73,7 +73,7 @@ public class Musket_Shot : MonoBehaviour
                 }
                 else
                 {
-                    Instantiate(hitIndicator, hit.point, new Quaternion(0, 0, 0, 1));
+                    Instantiate(hitIndicator, hit.point, Quaternion.identity);
                 }
                 
 
