@@ -109,9 +109,9 @@ public class Audio_Loopback : MonoBehaviour
         {
                 if (location < old)
                 {
-                        int gcs = GetComponent<AudioSource>().clip.samples;
-                        Debug.Log(gcs - ((old) + 1));
-                        float[] dataAfterLocation = new float[gcs - ((old) + 1)];
+                        int clipSamples = GetComponent<AudioSource>().clip.samples;
+                        Debug.Log(clipSamples - ((old) + 1));
+                        float[] dataAfterLocation = new float[clipSamples - ((old) + 1)];
                         
                         float[] dataBeforeLocation = new float[location];
                         
@@ -136,7 +136,7 @@ public class Audio_Loopback : MonoBehaviour
                         {
                                 GameObject mk = Instantiate(marker, canvas.transform);
                                 mk.transform.position =
-                                        new Vector3(((gcs - old) + i) * timeBetweenSamples, dataBeforeLocation[i] * 10 + 10, 0);
+                                        new Vector3(((clipSamples - old) + i) * timeBetweenSamples, dataBeforeLocation[i] * 10 + 10, 0);
                         }
                 }
                 else
