@@ -50,4 +50,10 @@ public class dictation_recognizer : MonoBehaviour
 
          m_DictationRecognizer.Start();
     }
+
+    private void OnDestroy()
+    {
+        m_DictationRecognizer.Stop();
+        m_DictationRecognizer.Dispose();
+    }
 }

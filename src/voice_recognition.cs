@@ -86,6 +86,12 @@ public class voice_recognition : MonoBehaviour
         Debug.Log("ready");
 	}
 
+	void OnDestroy()
+	{
+		keywordRecognizer.Stop();
+		keywordRecognizer.Dispose();
+	}
+
 	private void OnKeywordsRecognized(PhraseRecognizedEventArgs args)
 	{
 		Debug.Log(args.text);

@@ -1,6 +1,6 @@
 // Stand-in of Unity's player loop: not Unity's code. It keeps the scene's objects, calls the scripts' messages in
 // Unity's documented order (Awake, OnEnable, Start, FixedUpdate at a fixed step, Update, coroutines, animation,
-// LateUpdate, OnGUI, end of frame, OnDisable), runs coroutines, game time, Instantiate/Destroy and scene loading.
+// LateUpdate, OnGUI, end of frame, OnDisable, OnDestroy), runs coroutines, game time, Instantiate/Destroy and scene loading.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -251,6 +251,7 @@ namespace UnityEngine
             if (c is MonoBehaviour mb)
             {
                 if (mb.awoken && mb.enabled && c.gameObject.activeInHierarchy && !c.gameObject.asset) Invoke(mb, "OnDisable");
+                if (mb.awoken && !c.gameObject.asset) Invoke(mb, "OnDestroy");   // also when disabled, once it was awoken
                 StopCoroutines(mb);
             }
             c.destroyed = true;
