@@ -19,7 +19,7 @@ public class MoraleSystem {
         public TimedMoraleModifier(float value, string description, float liveTime) : base(value, description) {
             this.liveTime = liveTime;
             if (this.liveTime < 0) {
-                value = 0;
+                this.value = 0;
             }
         }
 

@@ -70,7 +70,7 @@ public class BattleTests
     [Fact]
     public void TheEnemyAdvancesFiresAndCharges()
     {
-        Game.Start();
+        Game.Start(seed: 6);   // after its volley the AI reloads or, by chance, charges: a battle where it reloads
         var far = Game.Company("Enemy 2");
         var near = Game.Company("Enemy 1");
         var farAI = far.GetComponent<CompanyAI>();
@@ -177,6 +177,7 @@ public class BattleTests
         Assert.Equal(-5f, timed.value);
         timed.fadeModifier(1f);
         Assert.Equal(0f, timed.value);
+        Assert.Equal(0f, new MoraleSystem.TimedMoraleModifier(-5f, "spent", -1f).value);
     }
 
     [Fact]

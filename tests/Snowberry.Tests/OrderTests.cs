@@ -66,6 +66,10 @@ public class OrderTests
         Game.Do("press 3", "press P", "wait 1.2", "press H", "wait 3");
         Assert.True(Game.Heard("halt") && Game.Heard("shoulder_arms"));
         Assert.All(Game.Alive(Game.Company("Company 3")), s => Assert.Equal("Idle", Game.State(s)));
+        var soldiers = Game.Alive(Game.Company("Company 3"));
+        soldiers.ForEach(s => s.log.Clear());
+        Game.Do("say hold", "wait 1");
+        Assert.All(soldiers, s => Assert.Single(s.log, l => l.EndsWith(": halt")));   // one order, done once
     }
 
     // job 6

@@ -530,6 +530,7 @@ public class RedCoat : Rifleman
         };
         if(targetedUnit == null) {
             Debug.LogError("error");
+            yield break;
         }
         StartCoroutine(lookAt(targetedUnit.transform, cond));
         while(cond()){
@@ -781,7 +782,6 @@ public class RedCoat : Rifleman
 
         private void forceHalt(RedCoat.Soldier_Action action) {
             currentAction = new Transition("forceHalt", null, states["Idle"]);
-            soldier.StartCoroutine(soldier.perform(action));
         }
 
         private bool tryStartNextTransition() {
