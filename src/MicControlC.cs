@@ -40,8 +40,11 @@ public class MicControlC : MonoBehaviour
         GetComponent<AudioSource>().loop = true;
         GetComponent<AudioSource>().mute = false;
 
-        selectedDevice = Microphone.devices[0].ToString();
-        micSelected = true;
+        if (Microphone.devices.Length > 0)
+        {
+            selectedDevice = Microphone.devices[0].ToString();
+            micSelected = true;
+        }
 
         GetMicCaps();
     }
@@ -49,9 +52,9 @@ public class MicControlC : MonoBehaviour
     void OnGUI()
     {
         MicDeviceGUI(Screen.width / 2 - 150, Screen.height / 2 - 75, 300f, 100f, 10f, -300f);
-        if (Microphone.IsRecording(selectedDevice))
+        if (Microphone.IsRecording(selectedDevice) && Event.current.type == EventType.Repaint)
         {
-            ramFlushTimer += Time.fixedDeltaTime;
+            ramFlushTimer += Time.deltaTime;
             RamFlush();
         }
     }
@@ -75,7 +78,7 @@ public class MicControlC : MonoBehaviour
             }
         }
 
-        if (Microphone.devices.Length < 2 && !micSelected)
+        if (Microphone.devices.Length == 1 && !micSelected)
         {
             selectedDevice = Microphone.devices[0].ToString();
             GetMicCaps();

@@ -25,6 +25,15 @@ namespace UnityEngine
             clicked.Clear();
         }
     }
+
+    public enum EventType { Repaint }
+
+    // the GUI event being handled: OnGUI is called once a frame here, as the frame's repaint event
+    public sealed class Event
+    {
+        public static Event current { get; } = new Event();
+        public EventType type => EventType.Repaint;
+    }
 }
 
 namespace UnityEngine.UI

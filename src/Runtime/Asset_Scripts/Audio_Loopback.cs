@@ -45,6 +45,11 @@ public class Audio_Loopback : MonoBehaviour
         void Start()
         {
                 // Get Microphone device name
+                if (Microphone.devices.Length == 0)
+                {
+                        enabled = false;
+                        return;
+                }
                 selectedDevice = Microphone.devices[0].ToString();
                 Microphone.GetDeviceCaps(selectedDevice, out minFreq, out maxFreq);
                 if (minFreq + maxFreq == 0)
@@ -67,6 +72,11 @@ public class Audio_Loopback : MonoBehaviour
                 // used for the circular buffer
                 storedInput = new float[maxInputBuffer];
                 writer = new System.IO.StreamWriter("extrema_buffer.txt");
+        }
+
+        void OnDestroy()
+        {
+                writer?.Close();
         }
 
         private float timeBetweenSamples;
@@ -110,8 +120,8 @@ public class Audio_Loopback : MonoBehaviour
                 if (location < old)
                 {
                         int clipSamples = GetComponent<AudioSource>().clip.samples;
-                        Debug.Log(clipSamples - ((old) + 1));
-                        float[] dataAfterLocation = new float[clipSamples - ((old) + 1)];
+                        Debug.Log(clipSamples - old);
+                        float[] dataAfterLocation = new float[clipSamples - old];
                         
                         float[] dataBeforeLocation = new float[location];
                         
@@ -215,7 +225,7 @@ public class Audio_Loopback : MonoBehaviour
         {
                 if (location < old)
                 {
-                        float[] dataBeforeLocation = new float[GetComponent<AudioSource>().clip.samples - (old + 1)];
+                        float[] dataBeforeLocation = new float[GetComponent<AudioSource>().clip.samples - old];
                         float[] dataAfterLocation = new float[location];
 
                         if (dataBeforeLocation.Length != 0)
