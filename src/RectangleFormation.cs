@@ -411,8 +411,8 @@ public class RectangleFormation : FormationConstraints.Formation
     void doForEachSoldier(Action<RectangleFormationSoldierData> action)
     {
         foreach (var rank in soldiers)
-            for (int i = 0; i < rank.Count; i++)
-                action(rank[i]);
+            foreach (var soldier in rank.ToArray())
+                action(soldier);
     }
 
     void tryAddToCache(long id, Vector2 position)
@@ -544,7 +544,7 @@ public class RectangleFormation : FormationConstraints.Formation
 
                 var oldSoldierCount = soldierCount();
 
-                soldiers = new List<List<RectangleFormationSoldierData>>();
+                soldiers.Clear();
 
                 if ((commanderPos == CommanderPos.front_left && direction == FormationConstraints.Eyes.right) ||
                     (commanderPos == CommanderPos.front_right && direction == FormationConstraints.Eyes.left))
