@@ -46,9 +46,10 @@ public static class Program
         switch (w[0].ToLowerInvariant())
         {
             case "press":
+                float held = w.Length > 2 ? Number(w[2]) : 0f;
                 Host.PressKey(w[1]);
                 Host.Frame();
-                if (w.Length > 2) Host.Run(Number(w[2]));
+                if (w.Length > 2) Host.Run(held);
                 Host.ReleaseKey(w[1]);
                 Host.Frame();
                 break;

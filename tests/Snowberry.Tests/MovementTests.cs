@@ -18,7 +18,10 @@ public class MovementTests
         Game.Start();
         var company = Game.Company("Company 3");
         var soldier = Game.Alive(company)[0];
-        Game.Do("press 3", "press W", "wait 2");
+        Assert.Throws<System.FormatException>(() => Game.Do("press 3", "press W x"));
+        Game.Do("wait 1");
+        Assert.False(company.isMoving);
+        Game.Do("press W", "wait 2");
         Assert.True(Game.Heard("forward") && Game.Heard("march") && Game.Heard("marching_song"));
         Assert.True(company.isMoving && company.isStepping);
         float z = company.transform.position.z;

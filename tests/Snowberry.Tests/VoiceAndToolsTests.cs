@@ -56,6 +56,10 @@ public class VoiceAndToolsTests
         Game.Do("say right wheel march", "wait 3");
         Assert.False((bool)Host.Get(Game.Company("Company 1"), "left"));
         Assert.Equal(0, Input.getParam());
+        Game.Do("scene Battle");
+        Host.log.Clear();
+        Game.Do("say third company");
+        Assert.Single(Host.log, "third company");
     }
 
     // job 22
@@ -94,6 +98,9 @@ public class VoiceAndToolsTests
         Game.Do("say hello there", "say general");
         Assert.Equal("hello there\ngeneral\n", Game.Find<Text>("Recognitions").text);
         Assert.Equal("hello theregeneral", Game.Find<Text>("Hypotheses").text);
+        Host.log.Clear();
+        Game.Do("scene Battle", "say fire");
+        Assert.DoesNotContain("Dictation result: fire", Host.log);
     }
 
     // job 24: choose the device, hold T to speak, hear it played back; each press records again
@@ -138,6 +145,9 @@ public class VoiceAndToolsTests
         mic.micControl = MicControlC.micActivation.ConstantSpeak;
         Game.Do("wait 0.3");
         Assert.True(Microphone.IsRecording("Headset Microphone"));
+        Host.log.Clear();
+        Game.Do("wait 5");
+        Assert.Contains(Host.log, l => l.StartsWith("Timer:"));   // the recording is flushed every 5 s
     }
 
     // job 25
@@ -156,6 +166,23 @@ public class VoiceAndToolsTests
         long length = new FileInfo("extrema_buffer.txt").Length;
         Game.Do("wait 1");
         Assert.Equal(length, new FileInfo("extrema_buffer.txt").Length);
+        StartTools(Tone(20));
+        Game.Do("wait 2", "scene Battle");   // left before the 5 s are up: what was found is in the file
+        Assert.EndsWith("\n", File.ReadAllText("extrema_buffer.txt"));
+    }
+
+    // without a microphone the tools start all the same, and one plugged in is taken
+    [Fact]
+    public void WithoutAMicrophoneTheToolsStart()
+    {
+        Game.Start();
+        Host.SetMicrophone(new string[0], null, 16000);
+        Host.log.Clear();
+        Game.Do("scene Tools", "wait 1");
+        Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
+        Host.SetMicrophone(new[] { "USB Microphone" }, null, 16000);
+        Game.Do("wait 0.1");
+        Assert.Equal("USB Microphone", Game.Find<MicControlC>("MicControl").selectedDevice);
     }
 
     // job 26: plot curve, destroy after time, play on key
@@ -177,6 +204,7 @@ public class VoiceAndToolsTests
         Assert.False(key.isPlaying);
         Game.Do("press Space 0.5");
         Assert.True(key.isPlaying && Game.Heard("tune"));
+        Assert.True(key.time > 0.4f, "held Space restarted the tune");
     }
 
     // job 27

@@ -11,7 +11,7 @@ public class PlayOnKey : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if(Input.GetKey(KeyCode.Space))
+        if(Input.GetKeyDown(KeyCode.Space))
             GetComponent<AudioSource>().Play();
     }
 }
