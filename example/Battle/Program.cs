@@ -49,7 +49,7 @@ public static class Program
                 float held = w.Length > 2 ? Number(w[2]) : 0f;
                 Host.PressKey(w[1]);
                 Host.Frame();
-                if (w.Length > 2) Host.Run(held);
+                Host.Run(held);
                 Host.ReleaseKey(w[1]);
                 Host.Frame();
                 break;

@@ -780,7 +780,7 @@ public class RedCoat : Rifleman
             return false;
         }
 
-        private void forceHalt(RedCoat.Soldier_Action action) {
+        private void forceHalt() {
             currentAction = new Transition("forceHalt", null, states["Idle"]);
         }
 
@@ -795,7 +795,7 @@ public class RedCoat : Rifleman
         public bool tryStartNextTransition(RedCoat.Soldier_Action action){
             if(action==RedCoat.Soldier_Action.halt || action==RedCoat.Soldier_Action.shoulder_arms){
                 clearBuffer();
-                forceHalt(action);
+                forceHalt();
                 return true;
             }
             if(buffer.Count == 0){
